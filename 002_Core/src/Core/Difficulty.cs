@@ -1,0 +1,7 @@
+namespace TrafficTrouble.Core
+{
+    public static class Difficulty
+    {
+        public static int NumDifficulties { get { return 6; } }
+    }
+}
