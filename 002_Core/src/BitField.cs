@@ -35,7 +35,7 @@ namespace TrafficTrouble
 
                 // Strip everything in the byte out but the boolean we want.
                 // Cast to a 1 (true, byte) or a 0 (false, byte).
-                byte flag = (byte)(byteValue << bitInByte >> (BITS_IN_BYTE - 1));
+                byte flag = (byte)((byteValue >> (BITS_IN_BYTE - bitInByte - 1)) & 1);
 
                 // Return the boolean we want.
                 return flag != 0;

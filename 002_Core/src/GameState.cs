@@ -94,6 +94,7 @@ namespace TrafficTrouble.States
 					Level = (Grid)data[0];
 				else
 					Level = Grid.FromFile((LevelDifficulty)data[0], (int)data[1]);
+				NumMovesButton.Text = "Moves: " + (History.Length < 10 ? "0" : "") + History.Length;
 				GridSquareSize = Game.Width / Level.Size;
 				GridTopLeft = new Vector2(0, (Game.Height - (Level.Size * GridSquareSize)) / 2);
 			}
@@ -110,7 +111,13 @@ namespace TrafficTrouble.States
 				{
 					bool yesIsZero = (int)data[0] == 0;
 					if (yesIsZero)
-						SwitchToMenu();
+						SwitchToMenu(typeof(MainMenuState));
+				}
+				else if ((Game.Dialog)prevStateID == Game.Dialog.BackToLevelSelection)
+				{
+					bool yesIsZero = (int)data[0] == 0;
+					if (yesIsZero)
+						SwitchToMenu(typeof(LevelSelectionState));
 				}
 			}
 		}
@@ -166,14 +173,25 @@ namespace TrafficTrouble.States
 							SwitchToState(Game.Dialog.Reset, this);
 							break;
 						case Button.Hint:
+							HistoryItem? hint = Level.GetHint();
+							if (hint != null)
+							{
+								hint.Value.Car.GridCoords = hint.Value.End;
+								History.AddMove(hint.Value);
+								NumMovesButton.Text = "Moves: " + (History.Length < 10 ? "0" : "") + History.Length;
+							}
 							break;
 						case Button.Back:
+							if (History.Length > 0)
+								SwitchToState(Game.Dialog.BackToLevelSelection, this);
+							else
+								SwitchToMenu(typeof(LevelSelectionState));
 							break;
 						case Button.Menu:
 							if (History.Length > 0)
 								SwitchToState(Game.Dialog.BackToMenu, this);
 							else
-								SwitchToMenu();
+								SwitchToMenu(typeof(MainMenuState));
 							break;
 						default:
 							throw new Exception("Forgot a button in TrafficTrouble.Core.GameState.checkButtonPresses(TouchLocation).");
@@ -304,14 +322,14 @@ namespace TrafficTrouble.States
 			NumMovesButton.Text = "Moves: " + (History.Length < 10 ? "0" : "") + History.Length;
 		}
 		/// <summary>
-		/// Switches back to menu, wiping History clean.
+		/// Switches back to menu (or level selection), wiping History clean.
 		/// </summary>
-		private void SwitchToMenu()
+		private void SwitchToMenu(Type menuStateID)
 		{
 			Level = null;
 			CarDragged = null;
 			History.Reset();
-			SwitchToState(typeof(MainMenuState));
+			SwitchToState(menuStateID);
 		}
 		protected override void Draw(SpriteBatch g)
 		{

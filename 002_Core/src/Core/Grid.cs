@@ -124,6 +124,51 @@ namespace TrafficTrouble.Core
             return new Tuple<int, int>(lower, upper);
         }
 
+        /// <summary>
+        /// Finds the first move of a shortest solution from the cars' current places, by a breadth-first search over the
+        /// positions that slides of one car reach. The level is solved when every player car's far end is on the grid's edge.
+        /// Returns null when the level is already solved or cannot be solved. The cars are put back where they were.
+        /// </summary>
+        public HistoryItem? GetHint()
+        {
+            Func<Point[], string> key = position => string.Join(" ", position.Select(p => p.X + "," + p.Y));
+            var start = Cars.Select(c => c.GridCoords).ToArray();
+            var firstMoves = new Dictionary<string, HistoryItem?> { { key(start), null } };
+            var queue = new Queue<Point[]>();
+            queue.Enqueue(start);
+            HistoryItem? hint = null;
+            while (queue.Count > 0)
+            {
+                var position = queue.Dequeue();
+                for (int i = 0; i < Cars.Length; i++)
+                    Cars[i].GridCoords = position[i];
+                var firstMove = firstMoves[key(position)];
+                if (Cars.Where(c => c.PlayerCar).All(c => (c.Horizontal ? c.X : c.Y) + c.Length == Size))
+                {
+                    hint = firstMove;
+                    break;
+                }
+                for (int i = 0; i < Cars.Length; i++)
+                {
+                    var car = Cars[i];
+                    var extents = car.Horizontal ? GetEmptyExtentsInInRow(car) : GetEmptyExtentsInColumn(car);
+                    for (int p = extents.Item1; p <= extents.Item2 - (car.Length - 1); p++)
+                    {
+                        var next = (Point[])position.Clone();
+                        next[i] = car.Horizontal ? new Point(p, car.Y) : new Point(car.X, p);
+                        if (next[i] != position[i] && !firstMoves.ContainsKey(key(next)))
+                        {
+                            firstMoves.Add(key(next), firstMove ?? new HistoryItem(car, position[i], next[i]));
+                            queue.Enqueue(next);
+                        }
+                    }
+                }
+            }
+            for (int i = 0; i < Cars.Length; i++)
+                Cars[i].GridCoords = start[i];
+            return hint;
+        }
+
         public override string ToString()
         {
             var rtn = "";

@@ -169,13 +169,17 @@ namespace TrafficTrouble {
         /* Loads the previously saved game after the game is reactivated.
          */
         protected override void OnActivated(Object sender, EventArgs args) {
-            LoadSavedGameData();
+            // MonoGame activates the game before Initialize registers the states (Initialize loads the saved game then).
+            if (WellaNor.States.State.States.ContainsKey(typeof(GameState)))
+                LoadSavedGameData();
 
             base.OnActivated(sender, args);
         }
 
         private void SaveCurrentGameData() {
             WellaNor.States.State currentState = WellaNor.States.State.GetCurrentState();
+            IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
+            if (store.FileExists(SAVE_GAME_FILE)) store.DeleteFile(SAVE_GAME_FILE);
 
             // Game only contains actual user progress if it is: Game itself, the reset dialog (no changes in level or history yet) or when a user selects to leave the level
             if (currentState.ID is Type && (Type)currentState.ID == typeof(GameState)
@@ -183,8 +187,6 @@ namespace TrafficTrouble {
                             || (Dialog)currentState.ID == Dialog.BackToLevelSelection || (Dialog)currentState.ID == Dialog.BackToMenu)) {
                 // Delete previously saved game data from save file and save game as level file's byte stream
                 GameState gs = (GameState)WellaNor.States.State.States[typeof(GameState)];
-                IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
-                if (store.FileExists(SAVE_GAME_FILE)) store.DeleteFile(SAVE_GAME_FILE);
 
                 using (IsolatedStorageFileStream fileStream = store.CreateFile(SAVE_GAME_FILE)) {
                     fileStream.WriteByte(Game.LEVEL_FORMAT_VERSION);

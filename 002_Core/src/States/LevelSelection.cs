@@ -214,6 +214,8 @@ namespace TrafficTrouble.States
                             // Move left.
                             else if (gesture.Delta.X > 0 && CurrentDifficulty != LevelDifficulty.Beginner)
                                 CurrentDifficulty--;
+                            // The flick has changed the difficulty: the drag it ends must not change it again.
+                            XOffset = 0;
                         }
 
                         break;

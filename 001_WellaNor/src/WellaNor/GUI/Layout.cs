@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-namespace WellaNor.GUI
+namespace WellaNor.Graphics
 {
     /// <summary>
     /// A Control is a graphical component that can interact with a player in some way or another.
@@ -53,6 +53,17 @@ namespace WellaNor.GUI
                     break;
                 }
             }
+
+            //Inside the one-pixel guide border: the columns and rows before the guides, the guided span, and after it.
+            int[] texXs = { 1, texLeftPosition, texRightPosition + 1, tex.Width - 1 };
+            int[] texYs = { 1, texTopPosition, texBottomPosition + 1, tex.Height - 1 };
+            //On screen the outer columns and rows keep their size, and the guided span stretches over the rest.
+            int[] drawXs = { X, X + texXs[1] - texXs[0], X + width - (texXs[3] - texXs[2]), X + width };
+            int[] drawYs = { Y, Y + texYs[1] - texYs[0], Y + height - (texYs[3] - texYs[2]), Y + height };
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    g.Draw(tex, new Rectangle(drawXs[i], drawYs[j], drawXs[i + 1] - drawXs[i], drawYs[j + 1] - drawYs[j]),
+                        new Rectangle(texXs[i], texYs[j], texXs[i + 1] - texXs[i], texYs[j + 1] - texYs[j]), Color.White);
         }
         protected Color GetTexColor(Color[] texture, int x, int y, int width)
         {
