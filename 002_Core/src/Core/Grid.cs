@@ -131,7 +131,7 @@ namespace TrafficTrouble.Core
         /// </summary>
         public HistoryItem? GetHint()
         {
-            Func<Point[], string> key = position => string.Join(" ", position.Select(p => p.X + "," + p.Y));
+            Func<Point[], string> key = position => new string(position.Select(p => (char)(p.X * Size + p.Y)).ToArray());
             var start = Cars.Select(c => c.GridCoords).ToArray();
             var firstMoves = new Dictionary<string, HistoryItem?> { { key(start), null } };
             var queue = new Queue<Point[]>();

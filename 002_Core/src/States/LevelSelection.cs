@@ -108,6 +108,14 @@ namespace TrafficTrouble.States
         }
 
         /// <summary>
+        /// Called when the state is switched to: the gestures made in other states are not meant for it.
+        /// </summary>
+        protected override void GetSwitchedTo(object prevStateID, object[] data)
+        {
+            Touch.Gestures.Clear(); // Reading the gestures takes them from the queue.
+        }
+
+        /// <summary>
         /// Called to load content from the content manager.
         /// </summary>
         protected override void LoadContent()
