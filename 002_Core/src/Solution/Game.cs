@@ -178,6 +178,7 @@ namespace TrafficTrouble {
 
         private void SaveCurrentGameData() {
             WellaNor.States.State currentState = WellaNor.States.State.GetCurrentState();
+            // Delete previously saved game data from save file, whether or not there is a game to save now
             IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
             if (store.FileExists(SAVE_GAME_FILE)) store.DeleteFile(SAVE_GAME_FILE);
 
@@ -185,7 +186,7 @@ namespace TrafficTrouble {
             if (currentState.ID is Type && (Type)currentState.ID == typeof(GameState)
                     || currentState.ID is Dialog && ((Dialog)currentState.ID == Dialog.Reset
                             || (Dialog)currentState.ID == Dialog.BackToLevelSelection || (Dialog)currentState.ID == Dialog.BackToMenu)) {
-                // Delete previously saved game data from save file and save game as level file's byte stream
+                // Save game as level file's byte stream
                 GameState gs = (GameState)WellaNor.States.State.States[typeof(GameState)];
 
                 using (IsolatedStorageFileStream fileStream = store.CreateFile(SAVE_GAME_FILE)) {
