@@ -156,9 +156,10 @@ namespace TrafficTrouble.Core
                     {
                         var next = (Point[])position.Clone();
                         next[i] = car.Horizontal ? new Point(p, car.Y) : new Point(car.X, p);
-                        if (next[i] != position[i] && !firstMoves.ContainsKey(key(next)))
+                        var nextKey = key(next);
+                        if (next[i] != position[i] && !firstMoves.ContainsKey(nextKey))
                         {
-                            firstMoves.Add(key(next), firstMove ?? new HistoryItem(car, position[i], next[i]));
+                            firstMoves.Add(nextKey, firstMove ?? new HistoryItem(car, position[i], next[i]));
                             queue.Enqueue(next);
                         }
                     }
