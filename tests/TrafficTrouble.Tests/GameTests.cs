@@ -64,7 +64,7 @@ public class GameTests
         Frames(1);
     }
 
-    void Drag(Vector2 from, Vector2 by)
+    void Drag(Vector2 from, Vector2 by, Action halfway = null)
     {
         MouseTouchScreen.Touch(TouchLocationState.Pressed, from);
         Frames(1);
@@ -72,9 +72,23 @@ public class GameTests
         {
             MouseTouchScreen.Touch(TouchLocationState.Moved, from + by * i / 4);
             Frames(1);
+            if (i == 2 && halfway != null) halfway();
         }
         MouseTouchScreen.Touch(TouchLocationState.Released, from + by);
         Frames(1);
+    }
+
+    Color[] Screenshot()
+    {
+        Color[] pixels = null;
+        Game.StartGetScreenshot(texture =>
+        {
+            Assert.Equal(new Point(480, 800), new Point(texture.Width, texture.Height));
+            pixels = new Color[texture.Width * texture.Height];
+            texture.GetData(pixels);
+        });
+        Frames(1);
+        return pixels;
     }
 
     static object Private(object owner, string name)
@@ -122,9 +136,18 @@ public class GameTests
         Tap(Play);
         Assert.IsType<LevelSelectionState>(State.GetCurrentState());
         Frames(6);
-        foreach (Texture2D[] thumbnails in (Texture2D[][])Private(State.GetCurrentState(), "Thumbnails"))
+        Texture2D[][] levels = (Texture2D[][])Private(State.GetCurrentState(), "Thumbnails");
+        foreach (Texture2D[] thumbnails in levels)
             Assert.NotNull(thumbnails[0]);
-        Drag(new Vector2(400, 500), new Vector2(-300, 0));
+        Drag(new Vector2(400, 500), new Vector2(-300, 0), () =>
+        {
+            // Halfway, Easy's thumbnail (20 px in, 100 px down on its page) has come in from the right.
+            Color[] pixels = Screenshot(), easy = new Color[95 * 95];
+            levels[1][0].GetData(easy);
+            int left = 500 + (int)(float)Private(State.GetCurrentState(), "XOffset");
+            Assert.InRange(left, 0, 480 - 95);
+            Assert.Equal(easy[40 * 95 + 30], pixels[(100 + 40) * 480 + left + 30]); // on the player car
+        });
         Drag(new Vector2(400, 500), new Vector2(-300, 0));
         Drag(new Vector2(100, 500), new Vector2(300, 0));
         Tap(FirstLevel);
@@ -258,14 +281,7 @@ public class GameTests
     [Fact]
     public void ScreenshotHandsTheNextFrameToTheCallback()
     {
-        Color[] pixels = null;
-        Game.StartGetScreenshot(texture =>
-        {
-            Assert.Equal(new Point(480, 800), new Point(texture.Width, texture.Height));
-            pixels = new Color[texture.Width * texture.Height];
-            texture.GetData(pixels);
-        });
-        Frames(1);
+        Color[] pixels = Screenshot();
         Assert.Equal(new Color(0x3a, 0x5f, 0x8a), pixels[230 * 480 + 100]); // the Play button
     }
 

@@ -329,15 +329,15 @@ namespace TrafficTrouble.States
 
                         // If the thumbnail has been loaded, draw it.
                         if (thumbnail != null)
-                            g.Draw(thumbnail, drawPosition + new Vector2(XOffset, 0) + (new Vector2(i - (int)CurrentDifficulty, 0) * Game.Width), Color.White);
+                            g.Draw(thumbnail, drawPosition + new Vector2(XOffset, 0), Color.White);
 
                         // Draw the overlay for the level selection thumbnail.
-                        g.Draw(GetTexture(Content.Button), drawPosition + new Vector2(XOffset, 0) + (new Vector2(i - (int)CurrentDifficulty, 0) * Game.Width), Color.White);
+                        g.Draw(GetTexture(Content.Button), drawPosition + new Vector2(XOffset, 0), Color.White);
 
                         // Draw the number on top.
                         String text = (IndexFromXY(x, y) + 1).ToString();
                         Vector2 size = GetContent<SpriteFont>(Content.NumberFont).MeasureString(text);
-                        Vector2 offset = drawPosition + (((new Vector2(ButtonSize)) - size) / 2) + new Vector2(XOffset, 0) + (new Vector2(i - (int)CurrentDifficulty, 0) * Game.Width);
+                        Vector2 offset = drawPosition + (((new Vector2(ButtonSize)) - size) / 2) + new Vector2(XOffset, 0);
                         g.DrawString(GetContent<SpriteFont>(Content.NumberFont), text, offset, Color.White);
                     }
                 }
