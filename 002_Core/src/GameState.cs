@@ -94,7 +94,7 @@ namespace TrafficTrouble.States
 					Level = (Grid)data[0];
 				else
 					Level = Grid.FromFile((LevelDifficulty)data[0], (int)data[1]);
-				NumMovesButton.Text = "Moves: " + (History.Length < 10 ? "0" : "") + History.Length;
+				UpdateNumMovesButton();
 				GridSquareSize = Game.Width / Level.Size;
 				GridTopLeft = new Vector2(0, (Game.Height - (Level.Size * GridSquareSize)) / 2);
 			}
@@ -178,7 +178,7 @@ namespace TrafficTrouble.States
 							{
 								hint.Value.Car.GridCoords = hint.Value.End;
 								History.AddMove(hint.Value);
-								NumMovesButton.Text = "Moves: " + (History.Length < 10 ? "0" : "") + History.Length;
+								UpdateNumMovesButton();
 							}
 							break;
 						case Button.Back:
@@ -260,7 +260,7 @@ namespace TrafficTrouble.States
 			if (CarDragMove.Start != CarDragMove.End)
 			{
 				History.AddMove(CarDragMove);
-				NumMovesButton.Text = "Moves: " + (History.Length < 10 ? "0" : "") + History.Length;
+				UpdateNumMovesButton();
 			}
 			CarDragged = null;
 		}
@@ -319,6 +319,13 @@ namespace TrafficTrouble.States
 			if (move.End != move.Car.GridCoords)
 				throw new Exception("WTF? (TrafficTrouble.States.GameState.UndoMove()).");
 			move.Car.GridCoords = move.Start;
+			UpdateNumMovesButton();
+		}
+		/// <summary>
+		/// Shows the number of moves in History on its button.
+		/// </summary>
+		private void UpdateNumMovesButton()
+		{
 			NumMovesButton.Text = "Moves: " + (History.Length < 10 ? "0" : "") + History.Length;
 		}
 		/// <summary>
