@@ -44,7 +44,7 @@ namespace TrafficTrouble
         #region Overrides
         public static bool operator == (Tuple<T1, T2> tuple1, Tuple<T1, T2> tuple2)
         {
-            return tuple1.Item1.Equals(tuple2.Item1) && tuple1.Item2.Equals(tuple2.Item2);
+            return Equals(tuple1.Item1, tuple2.Item1) && Equals(tuple1.Item2, tuple2.Item2);
         }
 
         public static bool operator != (Tuple<T1, T2> tuple1, Tuple<T1, T2> tuple2)
@@ -66,7 +66,7 @@ namespace TrafficTrouble
 
         public override string ToString()
         {
-            return "[" + Item1.ToString() + ", " + Item2.ToString() + "]";
+            return "[" + Item1 + ", " + Item2 + "]";
         }
         #endregion
     }

@@ -36,6 +36,10 @@ public class RuleTests
         Assert.Equal(new Point(0, 3), column.GridCoords); // stopped by the player car, along its column only
         Assert.Same(column, grid.GetCarAt(0, 4));
         Assert.True(grid.IsEmpty(0, 5));
+        // The extents come as Tuples, which compare and print their items even when one is null.
+        Assert.True(new TrafficTrouble.Tuple<string, int>(null, 1) == new TrafficTrouble.Tuple<string, int>(null, 1));
+        Assert.False(new TrafficTrouble.Tuple<string, int>(null, 1).Equals(new TrafficTrouble.Tuple<string, int>("a", 1)));
+        Assert.Equal("[, 1]", new TrafficTrouble.Tuple<string, int>(null, 1).ToString());
     }
 
     [Fact]
@@ -59,6 +63,9 @@ public class RuleTests
         History.ReadFromStream(reader, 1, read);
 
         Assert.True(read == grid);
+        Assert.Equal("+------+\n|....a.|\n|....a.|\n|.AA.a.|\n|......|\n|b.....|\n|b.....|\n+------+", read.ToString());
+        Assert.Contains(read, new System.Collections.Generic.HashSet<Grid> { grid });
+        Assert.False(read == null);
         Assert.Equal(LevelDifficulty.Easy, read.Difficulty);
         Assert.Equal(3, read.Number);
         HistoryItem last = History.GetLastMove();

@@ -188,8 +188,8 @@ namespace TrafficTrouble.Core
             rtn = rtn.Insert(0, "+" + new string('-', Size) + "+\n");
             for (int i = 0; i < Size; i++)
             {
-                rtn = rtn.Insert((2 + Size) * (i + 1), "|");
-                rtn = rtn.Insert((2 + Size) * (i + 1) + 1 + Size, "|");
+                rtn = rtn.Insert((3 + Size) * (i + 1), "|");
+                rtn = rtn.Insert((3 + Size) * (i + 1) + 1 + Size, "|\n");
             }
             rtn = rtn + "+" + new string('-', Size) + "+";
             return rtn;
@@ -197,7 +197,7 @@ namespace TrafficTrouble.Core
 
         public static bool operator ==(Grid g1, Grid g2)
         {
-            return g1.ToString() == g2.ToString();
+            return ReferenceEquals(g1, g2) || (!ReferenceEquals(g1, null) && !ReferenceEquals(g2, null) && g1.ToString() == g2.ToString());
         }
 
         public static bool operator !=(Grid g1, Grid g2)
@@ -214,7 +214,7 @@ namespace TrafficTrouble.Core
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ToString().GetHashCode();
         }
         
         public static Grid FromFile(LevelDifficulty difficulty, int number)

@@ -211,7 +211,7 @@ namespace TrafficTrouble.States
                         // Is the change bigger than the horizontal change? Scroll vertically.
                         if (Math.Abs(gesture.Delta.Y) > Math.Abs(gesture.Delta.X))
                         {
-                            YVelocity += gesture.Delta.Y;
+                            YVelocity -= gesture.Delta.Y;
                         }
                         // Otherwise, change the difficulty.
                         else
@@ -229,8 +229,9 @@ namespace TrafficTrouble.States
                         break;
 
                     case GestureType.VerticalDrag:
-                        // Scroll vertically along with the drag.
-                        YPosition += gesture.Delta.Y;
+                        // Scroll vertically along with the drag, which cancels the selection of numbers.
+                        LevelNumberTouched = -1;
+                        YPosition -= gesture.Delta.Y;
                         break;
 
                     case GestureType.DragComplete:
@@ -325,7 +326,7 @@ namespace TrafficTrouble.States
                     {
                         Texture2D thumbnail = Thumbnails[i][y * NUM_COLUMNS + x];
 
-                        Vector2 drawPosition = new Vector2(BUTTON_MARGIN + x * (ButtonSize + BUTTON_MARGIN), HeadingHeight + BUTTON_MARGIN + y * (ButtonSize + BUTTON_MARGIN)) + (new Vector2(i - (int)CurrentDifficulty, 0) * Game.Width);
+                        Vector2 drawPosition = new Vector2(BUTTON_MARGIN + x * (ButtonSize + BUTTON_MARGIN), HeadingHeight + BUTTON_MARGIN + y * (ButtonSize + BUTTON_MARGIN) - YPosition) + (new Vector2(i - (int)CurrentDifficulty, 0) * Game.Width);
 
                         // If the thumbnail has been loaded, draw it.
                         if (thumbnail != null)
@@ -377,12 +378,12 @@ namespace TrafficTrouble.States
             while (BUTTON_MARGIN + ((ButtonSize + BUTTON_MARGIN) * ++firstRow) < YPosition - (Game.Height - HeadingHeight))
                 ;
             int lastRow = firstRow;
-            while (BUTTON_MARGIN + ((ButtonSize + BUTTON_MARGIN) * ++lastRow) < YPosition - (Game.Height - HeadingHeight))
+            while (BUTTON_MARGIN + ((ButtonSize + BUTTON_MARGIN) * ++lastRow) < YPosition + (Game.Height - HeadingHeight))
                 ;
 
             // Work out which cell vertically we're at.
             for (int i = firstRow; i <= lastRow; i++)
-                if (location.Y - HeadingHeight >= BUTTON_MARGIN + ((ButtonSize + BUTTON_MARGIN) * i) && location.Y - HeadingHeight < (ButtonSize + BUTTON_MARGIN) * (i + 1))
+                if (location.Y - HeadingHeight + YPosition >= BUTTON_MARGIN + ((ButtonSize + BUTTON_MARGIN) * i) && location.Y - HeadingHeight + YPosition < (ButtonSize + BUTTON_MARGIN) * (i + 1))
                 {
                     y = i;
                     break;
