@@ -98,9 +98,9 @@ public class GameTests
             : owner.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
     }
 
-    static GameState Game_ { get { return (GameState)State.States[typeof(GameState)]; } }
+    static GameState GameScreen { get { return (GameState)State.States[typeof(GameState)]; } }
 
-    static string MovesShown { get { return ((TextButton)Private(Game_, "NumMovesButton")).Text; } }
+    static string MovesShown { get { return ((TextButton)Private(GameScreen, "NumMovesButton")).Text; } }
 
     /// <summary>
     /// Main menu, Play, the Beginner level (player car at (3,2), a car at (5,2) blocks it).
@@ -152,14 +152,14 @@ public class GameTests
         Drag(new Vector2(100, 500), new Vector2(300, 0));
         Tap(FirstLevel);
         Assert.IsType<GameState>(State.GetCurrentState());
-        Assert.Equal(LevelDifficulty.Easy, Game_.Level.Difficulty);
+        Assert.Equal(LevelDifficulty.Easy, GameScreen.Level.Difficulty);
     }
 
     [Fact]
     public void DraggingSlidesSnapsAndCountsMoves()
     {
         OpenBeginner();
-        Car player = Game_.Level.Cars[0];
+        Car player = GameScreen.Level.Cars[0];
         Drag(Square(3, 2), new Vector2(160, 0)); // blocked by the car at (5,2)
         Assert.Equal(new Point(3, 2), player.GridCoords);
         Assert.Equal(0, History.Length);
@@ -187,7 +187,7 @@ public class GameTests
         Assert.Equal(1, History.Length);
         Tap(Reset);
         Tap(FirstAnswer);
-        Assert.Equal(new Point(3, 2), Game_.Level.Cars[0].GridCoords);
+        Assert.Equal(new Point(3, 2), GameScreen.Level.Cars[0].GridCoords);
         Assert.Equal(0, History.Length);
         Assert.Equal("Moves: 00", MovesShown);
     }
@@ -227,7 +227,7 @@ public class GameTests
         Assert.IsType<LevelSelectionState>(State.GetCurrentState());
         Assert.Equal(0, History.Length);
         Tap(FirstLevel);
-        Assert.Equal(LevelDifficulty.Beginner, Game_.Level.Difficulty); // the drag's gestures did not swipe
+        Assert.Equal(LevelDifficulty.Beginner, GameScreen.Level.Difficulty); // the drag's gestures did not swipe
         Assert.Equal("Moves: 00", MovesShown);
     }
 
@@ -235,13 +235,13 @@ public class GameTests
     public void HintMakesOneMoveThatUndoTakesBack()
     {
         OpenBeginner();
-        Point[] before = Array.ConvertAll(Game_.Level.Cars, c => c.GridCoords);
+        Point[] before = Array.ConvertAll(GameScreen.Level.Cars, c => c.GridCoords);
         Tap(Hint);
         Assert.Equal(1, History.Length);
         Assert.Equal("Moves: 01", MovesShown);
-        Assert.Single(Array.FindAll(Game_.Level.Cars, c => c.GridCoords != before[Array.IndexOf(Game_.Level.Cars, c)]));
+        Assert.Single(Array.FindAll(GameScreen.Level.Cars, c => c.GridCoords != before[Array.IndexOf(GameScreen.Level.Cars, c)]));
         Tap(Undo);
-        Assert.Equal(before, Array.ConvertAll(Game_.Level.Cars, c => c.GridCoords));
+        Assert.Equal(before, Array.ConvertAll(GameScreen.Level.Cars, c => c.GridCoords));
     }
 
     [Fact]
@@ -254,10 +254,10 @@ public class GameTests
 
         game = NewGame();
         Assert.IsType<GameState>(State.GetCurrentState());
-        Assert.Equal(new Point(2, 2), Game_.Level.Cars[0].GridCoords);
+        Assert.Equal(new Point(2, 2), GameScreen.Level.Cars[0].GridCoords);
         Assert.Equal("Moves: 01", MovesShown);
         Tap(Undo);
-        Assert.Equal(new Point(3, 2), Game_.Level.Cars[0].GridCoords);
+        Assert.Equal(new Point(3, 2), GameScreen.Level.Cars[0].GridCoords);
 
         // Leaving through Menu and quitting leaves nothing to resume.
         Tap(Menu);
@@ -271,11 +271,11 @@ public class GameTests
     {
         OpenBeginner();
         Tap(new Vector2(5, 5));
-        Assert.True((bool)Private(Game_, "debugging"));
+        Assert.True((bool)Private(GameScreen, "debugging"));
         MouseTouchScreen.Touch(TouchLocationState.Pressed, Square(3, 2));
         Frames(2); // draws the touched square and its car
         Tap(new Vector2(5, 5));
-        Assert.False((bool)Private(Game_, "debugging"));
+        Assert.False((bool)Private(GameScreen, "debugging"));
     }
 
     [Fact]

@@ -62,7 +62,7 @@ namespace TrafficTrouble.Core
         /// </summary>
         public void MoveAsFarAsAllowed(int position)
         {
-            Tuple<int, int> extents = Horizontal ? grid.GetEmptyExtentsInInRow(this) : grid.GetEmptyExtentsInColumn(this);
+            Tuple<int, int> extents = Horizontal ? grid.GetEmptyExtentsInRow(this) : grid.GetEmptyExtentsInColumn(this);
             position = MathHelper.Clamp(position, extents.Item1, extents.Item2 - (Length - 1));
             GridCoords = Horizontal ? new Point(position, Y) : new Point(X, position);
         }

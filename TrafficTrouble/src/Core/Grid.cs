@@ -95,7 +95,7 @@ namespace TrafficTrouble.Core
         /// (0, 5).  It will never be higher than 5, because the car's length is 2, and 5 - 3 = 2;
         /// The method never returns where the given car is at.
         /// </summary>
-        public Tuple<int, int> GetEmptyExtentsInInRow(Car car)
+        public Tuple<int, int> GetEmptyExtentsInRow(Car car)
         {
             var lower = car.X;
             var upper = car.X;
@@ -151,7 +151,7 @@ namespace TrafficTrouble.Core
                 for (int i = 0; i < Cars.Length; i++)
                 {
                     var car = Cars[i];
-                    var extents = car.Horizontal ? GetEmptyExtentsInInRow(car) : GetEmptyExtentsInColumn(car);
+                    var extents = car.Horizontal ? GetEmptyExtentsInRow(car) : GetEmptyExtentsInColumn(car);
                     for (int p = extents.Item1; p <= extents.Item2 - (car.Length - 1); p++)
                     {
                         var next = (Point[])position.Clone();
@@ -223,8 +223,8 @@ namespace TrafficTrouble.Core
         }
         
         /// <summary>
-        /// Gets a Grid from a file.  All grids are stored in the "Levels" directory.  Please don't end the file name with the ".lvl" extension,
-        /// if you want to indicate foldering, use a forward slash.  "Easy/level1" would be valid, "Easy/leve2.lvl" would not.
+        /// Gets a Grid from a file.  All grids are stored in the "Levels" directory.  Please don't end the file name with the ".ttl" extension,
+        /// if you want to indicate foldering, use a forward slash.  "Easy/level1" would be valid, "Easy/leve2.ttl" would not.
         /// </summary>
         public static Grid FromFile(string levelFileName)
         {
@@ -253,19 +253,19 @@ namespace TrafficTrouble.Core
                 var initLine = reader.ReadLine().Split(' ');
                 var difficulty = (LevelDifficulty)Enum.Parse(typeof(LevelDifficulty), initLine[0], true);
                 var number = int.Parse(initLine[1]);
-                var idLine = reader.ReadLine().Split(' ');  
-                var size = int.Parse(idLine[0]);
-                var carCount = int.Parse(idLine[1]);
-                var playerCount = int.Parse(idLine[2]);
+                var sizeLine = reader.ReadLine().Split(' ');  
+                var size = int.Parse(sizeLine[0]);
+                var carCount = int.Parse(sizeLine[1]);
+                var playerCount = int.Parse(sizeLine[2]);
                 rtn = new Grid(difficulty, number, size);
                 for (var i = 0; i < carCount; i++)
                 {
                     var carLine = reader.ReadLine().Split(' ');
                     int x = int.Parse(carLine[0]);
                     int y = int.Parse(carLine[1]);
-                    int type = int.Parse(carLine[2]);
+                    int length = int.Parse(carLine[2]);
                     bool vertical = carLine[3].ToLower().StartsWith("v");
-                    rtn.AddCar(new Car(rtn, (byte)i, type, vertical, x, y, i < playerCount));
+                    rtn.AddCar(new Car(rtn, (byte)i, length, vertical, x, y, i < playerCount));
                 }
             }
             else throw new Exception("Unknown level format version number '" + formatVersion + ". (TrafficTrouble.Core.Grid.FromFile(StreamReader, byte)).");
@@ -277,14 +277,14 @@ namespace TrafficTrouble.Core
         /// </summary>
         public void WriteToStream(StreamWriter writer, byte formatVersion)
         {
-            var numCars = 0;
+            var numPlayerCars = 0;
             foreach (var c in this.Cars)
                 if (c.PlayerCar)
-                    numCars++;
+                    numPlayerCars++;
             if (formatVersion == 1)
             {
                 writer.WriteLine(Difficulty + " " + Number);
-                writer.WriteLine(Size + " " + Cars.Length + " " + (numCars));
+                writer.WriteLine(Size + " " + Cars.Length + " " + (numPlayerCars));
                 foreach (var c in this.Cars)
                     if (c.PlayerCar)
                         writer.WriteLine(c.X + " " + c.Y + " " + c.Length + " " + (c.Vertical ? "V" : "H"));

@@ -7,7 +7,7 @@ namespace TrafficTrouble.States {
     public class DialogState : WellaNor.States.State {
         /* The color a button is highlighted in
          */
-        protected const float HIGHTLIGHT_FACTOR = 0.4f;
+        protected const float HIGHLIGHT_FACTOR = 0.4f;
 
         /* The color used to darken the game screen
          */
@@ -102,7 +102,7 @@ namespace TrafficTrouble.States {
             GameDarkening = new Texture2D(device, 1, 1);
             GameDarkening.SetData<Color>(new Color[] { Color.White * DARKEN_FACTOR });
             ButtonHighlight = new Texture2D(device, 1, 1);
-            ButtonHighlight.SetData<Color>(new Color[] { Color.White * HIGHTLIGHT_FACTOR });
+            ButtonHighlight.SetData<Color>(new Color[] { Color.White * HIGHLIGHT_FACTOR });
             DialogBackground = new Texture2D(device, 1, 1);
             DialogBackground.SetData<Color>(new Color[] { DialogBackgroundColor });
             DialogBorder = new Texture2D(device, 1, 1);

@@ -270,17 +270,17 @@ namespace TrafficTrouble.States
 			// The car will only move to the closest valid grid square.
 			CarDragged.MoveAsFarAsAllowed(CarDragged.Horizontal ? point.X : point.Y);
 			// Continuous car slide over empty squares
-			continousSlideCar(touch);
+			continuousSlideCar(touch);
 		}
 		/// <summary>
 		/// Slides CarDragged to the touch position given, limited to the empty squares around it in its row or column.
 		/// </summary>
 		/// <param name="touch">Finger touch.</param>
-		private void continousSlideCar(TouchLocation touch)
+		private void continuousSlideCar(TouchLocation touch)
 		{
 			if (CarDragged.Horizontal)
 			{
-				Tuple<int, int> extents = Level.GetEmptyExtentsInInRow(CarDragged);
+				Tuple<int, int> extents = Level.GetEmptyExtentsInRow(CarDragged);
 				Tuple<float, float> extentsLimit = new Tuple<float,float>(extents.Item1 * GridSquareSize, (extents.Item2 - (CarDragged.Length-1)) * GridSquareSize);
 				float x = touch.Position.X - CarDragOffset.X - GridTopLeft.X;
 				if (x < extentsLimit.Item1)

@@ -97,11 +97,11 @@ namespace TrafficTrouble.States
             for (int i = 0; i < Difficulty.NumDifficulties; i++)
             {
                 // Get the number of rows.
-                int columns = (int)Math.Ceiling(Grid.GetNumLevelsOfDifficulty((LevelDifficulty)i) / (double)NUM_COLUMNS);
+                int rows = (int)Math.Ceiling(Grid.GetNumLevelsOfDifficulty((LevelDifficulty)i) / (double)NUM_COLUMNS);
 
                 // Get the height of the screen, minus the header height.
                 float usableHeight = Game.Height - HeadingHeight;
-                MaxYPositions[i] = ((columns) * (ButtonSize + BUTTON_MARGIN)) - usableHeight;
+                MaxYPositions[i] = ((rows) * (ButtonSize + BUTTON_MARGIN)) - usableHeight;
                 if (MaxYPositions[i] < 0)
                     MaxYPositions[i] = 0;
             }
