@@ -81,11 +81,11 @@ namespace TrafficTrouble
             _count = numBools;
 
             // Add an extra byte if we can't squash all the bools into whole byte.
-            if (numBools % 8 != 0)
-                numBools += 8 - (numBools % 8);
+            if (numBools % BITS_IN_BYTE != 0)
+                numBools += BITS_IN_BYTE - (numBools % BITS_IN_BYTE);
 
             // Set the number of bytes to be used for storage.
-            int numBytes = numBools / 8;
+            int numBytes = numBools / BITS_IN_BYTE;
 
             // Create the byte array for storage.
             Bytes = new byte[numBytes];

@@ -4,9 +4,11 @@ using System.IO.IsolatedStorage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using TrafficTrouble.Core;
 using TrafficTrouble.States;
+using WellaNor.States;
 
 namespace TrafficTrouble {
     public class Game : Microsoft.Xna.Framework.Game {
@@ -57,28 +59,28 @@ namespace TrafficTrouble {
         }
 
         protected override void Initialize() {
-            graphics.PreferredBackBufferWidth = Width = 480; // 480
-            graphics.PreferredBackBufferHeight = Height = 800; // 800
+            graphics.PreferredBackBufferWidth = Width = 480;
+            graphics.PreferredBackBufferHeight = Height = 800;
             graphics.ApplyChanges();
 
             IconButton.SetContent(GraphicsDevice, Content.Load<SpriteFont>("Game/ButtonIconFont"), Content.Load<SpriteFont>("Game/ButtonTextFont"));
             TextButton.SetContent(GraphicsDevice, Content.Load<SpriteFont>("Game/ButtonTextFont"));
-            WellaNor.States.State.Initialize(Content);
-            WellaNor.States.State.RegisterState(new LoadingState());
-            WellaNor.States.State.RegisterState(new MainMenuState());
-            WellaNor.States.State.RegisterState(new LevelSelectionState(GraphicsDevice));
-            WellaNor.States.State.RegisterState(new GameState());
+            State.Initialize(Content);
+            State.RegisterState(new LoadingState());
+            State.RegisterState(new MainMenuState());
+            State.RegisterState(new LevelSelectionState(GraphicsDevice));
+            State.RegisterState(new GameState());
 
-            WellaNor.States.State.RegisterState(new DialogState(Dialog.Reset,
+            State.RegisterState(new DialogState(Dialog.Reset,
                 GraphicsDevice, Content.Load<SpriteFont>("Dialog/TextFont"),
                                             (int)(Width * 3 / 4.0f), (int)(Width * 3 / 8.0f),
                                             "Are you sure you want to\nreset the level? Your history\nwill be lost.", "Reset", "Cancel"));
-            WellaNor.States.State.RegisterState(new DialogState(Dialog.BackToMenu,
+            State.RegisterState(new DialogState(Dialog.BackToMenu,
                 GraphicsDevice, Content.Load<SpriteFont>("Dialog/TextFont"),
                                             (int)(Width * 7 / 8.0f), (int)(Width * 3 / 8.0f),
                                             "Are you sure you want to leave\nthe level and return to the main\nmenu? Your history will be lost.", "Proceed to Menu", "Return to Game"));
 
-            WellaNor.States.State.RegisterState(new DialogState(Dialog.BackToLevelSelection,
+            State.RegisterState(new DialogState(Dialog.BackToLevelSelection,
                 GraphicsDevice, Content.Load<SpriteFont>("Dialog/TextFont"),
                                             (int)(Width * 3 / 4.0f), (int)(Width * 3 / 8.0f),
                                             "Are you sure you want to leave\nthe level and return to level\nselection? Your history will\nbe lost.", "Proceed to Level Selection", "Return to Game"));
@@ -91,16 +93,16 @@ namespace TrafficTrouble {
 
         protected override void LoadContent() {
             spriteBatch = new SpriteBatch(GraphicsDevice);
-            WellaNor.States.State.LoadStateContent();
-            WellaNor.States.State.InitializeStates();
+            State.LoadStateContent();
+            State.InitializeStates();
         }
 
         protected override void UnloadContent() { }
 
         protected override void Update(GameTime gameTime) {
-            if (Microsoft.Xna.Framework.Input.Keyboard.GetState().IsKeyDown(Microsoft.Xna.Framework.Input.Keys.Escape)) Exit();
+            if (Keyboard.GetState().IsKeyDown(Keys.Escape)) Exit();
             
-            WellaNor.States.State.UpdateState(gameTime.ElapsedGameTime.TotalSeconds);
+            State.UpdateState(gameTime.ElapsedGameTime.TotalSeconds);
 
             base.Update(gameTime);
         }
@@ -112,7 +114,7 @@ namespace TrafficTrouble {
                 GraphicsDevice.SetRenderTarget(screenshot);
 
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend); // Use AlphaBlend to display non-black parts as transluscent
-            WellaNor.States.State.DrawState(spriteBatch);
+            State.DrawState(spriteBatch);
             spriteBatch.End();
 
             if (takingScreenshot) {
@@ -170,14 +172,14 @@ namespace TrafficTrouble {
          */
         protected override void OnActivated(Object sender, EventArgs args) {
             // MonoGame activates the game before Initialize registers the states (Initialize loads the saved game then).
-            if (WellaNor.States.State.States.ContainsKey(typeof(GameState)))
+            if (State.States.ContainsKey(typeof(GameState)))
                 LoadSavedGameData();
 
             base.OnActivated(sender, args);
         }
 
         private void SaveCurrentGameData() {
-            WellaNor.States.State currentState = WellaNor.States.State.GetCurrentState();
+            State currentState = State.GetCurrentState();
             // Delete previously saved game data from save file, whether or not there is a game to save now
             IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
             if (store.FileExists(SAVE_GAME_FILE)) store.DeleteFile(SAVE_GAME_FILE);
@@ -187,7 +189,7 @@ namespace TrafficTrouble {
                     || currentState.ID is Dialog && ((Dialog)currentState.ID == Dialog.Reset
                             || (Dialog)currentState.ID == Dialog.BackToLevelSelection || (Dialog)currentState.ID == Dialog.BackToMenu)) {
                 // Save game as level file's byte stream
-                GameState gs = (GameState)WellaNor.States.State.States[typeof(GameState)];
+                GameState gs = (GameState)State.States[typeof(GameState)];
 
                 using (IsolatedStorageFileStream fileStream = store.CreateFile(SAVE_GAME_FILE)) {
                     fileStream.WriteByte(Game.LEVEL_FORMAT_VERSION);
@@ -204,7 +206,7 @@ namespace TrafficTrouble {
 
             // Load game data from save file
             if (store.FileExists(SAVE_GAME_FILE)) {
-                GameState gameState = (GameState)WellaNor.States.State.States[typeof(GameState)];
+                GameState gameState = (GameState)State.States[typeof(GameState)];
                 using (IsolatedStorageFileStream fileStream = store.OpenFile(SAVE_GAME_FILE, FileMode.Open)) {
                     Byte version = (Byte)fileStream.ReadByte();
 
@@ -214,8 +216,8 @@ namespace TrafficTrouble {
                     }
                 }
 
-                ((LoadingState)WellaNor.States.State.States[typeof(LoadingState)]).SwitchToGameState = true;
-                ((LoadingState)WellaNor.States.State.States[typeof(LoadingState)]).GameLevel = gameState.Level;
+                ((LoadingState)State.States[typeof(LoadingState)]).SwitchToGameState = true;
+                ((LoadingState)State.States[typeof(LoadingState)]).GameLevel = gameState.Level;
             }
         }
     }

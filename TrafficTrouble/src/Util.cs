@@ -42,9 +42,8 @@ namespace TrafficTrouble
         public static string ReplaceCharAt(this string str, int index, Char newChar)
         {
             string lpart = str.Remove(index); // Remove everything after the char to be replaced.
-            Char rChar = newChar; // The new char will replace the existing one.
             string rpart = str.Substring(index + 1); // Trim all the heck out of this thing.
-            str = (lpart + rChar + rpart); // Success!
+            str = (lpart + newChar + rpart); // Success!
             return str;
         }
 

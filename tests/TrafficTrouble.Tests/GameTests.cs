@@ -15,7 +15,7 @@ using Game = TrafficTrouble.Game;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The jobs, played through a real Game with touches through the touch-screen stand-in.
+/// The game, played through a real Game with touches through the touch-screen stand-in.
 /// </summary>
 public class GameTests
 {

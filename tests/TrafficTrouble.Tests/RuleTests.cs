@@ -8,7 +8,7 @@ using TrafficTrouble.Core;
 using Xunit;
 
 /// <summary>
-/// The rules the jobs rest on, without graphics.
+/// The rules the game rests on, without graphics.
 /// </summary>
 public class RuleTests
 {

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using WellaNor.States;
 using TrafficTrouble.States;
-using Enum = System.Enum;
 
 namespace TrafficTrouble.Core
 {
@@ -313,16 +312,16 @@ namespace TrafficTrouble.Core
         {
             g.GraphicsDevice.Clear(backgroundColor);
             g.Begin();
-            var carSize = (renderTargetSize / (float)Size).X;
+            var carSize = (renderTargetSize / Size).X;
             foreach (var car in Cars)
             {
                 var tex = ((GameState)State.States[typeof(GameState)]).GetCarTexture(2, car.PlayerCar);
                 var carLoc = carSize * new Vector2(car.GridCoords.X, car.GridCoords.Y);
                 if(car.Horizontal)
-                    g.Draw(tex, new Microsoft.Xna.Framework.Rectangle((int)carLoc.X, (int)carLoc.Y, (int)(car.Length * carSize), (int)carSize), Microsoft.Xna.Framework.Color.White);
+                    g.Draw(tex, new Rectangle((int)carLoc.X, (int)carLoc.Y, (int)(car.Length * carSize), (int)carSize), Color.White);
                 else
-                    g.Draw(tex, new Microsoft.Xna.Framework.Rectangle((int)carLoc.X, (int)carLoc.Y, (int)(car.Length * carSize), (int)carSize), null,
-                        Microsoft.Xna.Framework.Color.White, (float)Math.PI / 2, new Vector2(0, tex.Height), SpriteEffects.None, 0);
+                    g.Draw(tex, new Rectangle((int)carLoc.X, (int)carLoc.Y, (int)(car.Length * carSize), (int)carSize), null,
+                        Color.White, (float)Math.PI / 2, new Vector2(0, tex.Height), SpriteEffects.None, 0);
             }
             g.End();
         }

@@ -2,9 +2,10 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
+using WellaNor.States;
 
 namespace TrafficTrouble.States {
-    public class DialogState : WellaNor.States.State {
+    public class DialogState : State {
         /* The color a button is highlighted in
          */
         protected const float HIGHLIGHT_FACTOR = 0.4f;
@@ -154,7 +155,7 @@ namespace TrafficTrouble.States {
         int PressedButton = -1; // The button index of the current releasing press
 
         protected override void Update(Double gameTime) {
-            foreach (TouchLocation touchLoc in WellaNor.States.State.Touch.Touches) {
+            foreach (TouchLocation touchLoc in Touch.Touches) {
                 int k = -1;
                 for (int i = 0; i < ButtonCount; i++) {
                     if (Util.Contains(ButtonRects[i], touchLoc.Position)) {

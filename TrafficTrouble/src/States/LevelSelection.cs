@@ -286,7 +286,7 @@ namespace TrafficTrouble.States
 
             GraphicsDevice.SetRenderTarget(null);
 
-            Texture2D texture = (Texture2D)renderTarget;
+            Texture2D texture = renderTarget;
 
             Color[] bytes = new Color[texture.Width * texture.Height];
             Color[] overlay = new Color[GetTexture(Content.ThumbnailOverlay).Width * GetTexture(Content.ThumbnailOverlay).Height];

@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using WellaNor.States;
-using Color = Microsoft.Xna.Framework.Color;
-using Rectangle = Microsoft.Xna.Framework.Rectangle;
-using Vector2 = Microsoft.Xna.Framework.Vector2;
+using Microsoft.Xna.Framework;
 
 namespace TrafficTrouble.States
 {
@@ -31,7 +29,7 @@ namespace TrafficTrouble.States
         {
             float buttonWidth = GetTexture(Content.ButtonTex).Width;
             float buttonHeight = GetTexture(Content.ButtonTex).Height;
-            float menuHeight = buttonHeight * 3 + 100;
+            float menuHeight = buttonHeight * 3 + ButtonMargin * 2;
             float left = (Game.Width - buttonWidth) / 2;
             float top = (Game.Height - menuHeight) / 2;
 
@@ -74,7 +72,7 @@ namespace TrafficTrouble.States
 
             float buttonWidth = GetTexture(Content.ButtonTex).Width;
             float buttonHeight = GetTexture(Content.ButtonTex).Height;
-            float menuHeight = buttonHeight * 3 + 100;
+            float menuHeight = buttonHeight * 3 + ButtonMargin * 2;
             float left = (Game.Width - buttonWidth) / 2;
             float top = (Game.Height - menuHeight) / 2;
 
